@@ -36,16 +36,9 @@ namespace System.Windows
             this.hNames[hElement.Name] = hElement;
         }
 
-        /// <summary>
-        /// Raises Loaded on this element, then down its children.
-        /// </summary>
         internal void RaiseLoaded()
         {
             this.Loaded?.Invoke(this, new RoutedEventArgs());
-            foreach (FrameworkElement hChild in this.Children)
-            {
-                hChild.RaiseLoaded();
-            }
         }
 
         internal IEnumerable<FrameworkElement> Descendants()

@@ -29,8 +29,12 @@ namespace Silverlight
                 return;
             }
 
-            // The runtime raises Loaded once the root visual is in the page.
-            hRoot.RaiseLoaded();
+            // The runtime raises Loaded down the tree once the root visual is in the page.
+            foreach (FrameworkElement hElement in hRoot.Descendants().Prepend(hRoot))
+            {
+                hElement.RaiseLoaded();
+            }
+
             foreach (Button hButton in hRoot.Descendants().OfType<Button>().Where(hItem => hItem.Name != null))
             {
                 Console.WriteLine("{0}: {1}", hButton.Name, hButton.Content);

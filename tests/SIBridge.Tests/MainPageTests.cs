@@ -4,7 +4,6 @@ namespace SIBridge.Tests
     using System.IO;
     using System.Net;
     using System.Net.Sockets;
-    using System.Text.RegularExpressions;
     using System.Threading.Tasks;
     using Xunit;
 
@@ -16,6 +15,7 @@ namespace SIBridge.Tests
     public class MainPageTests
     {
         private const string strButton = "hButtonSplash: http://earth.vendor.example/";
+        private static readonly TimeSpan hWait = TimeSpan.FromSeconds(10);
 
         [Fact]
         public void UnlicensedAddressesShowTheVendorButton()
@@ -63,9 +63,8 @@ namespace SIBridge.Tests
                 Console.SetIn(new InputAfter(hServer, strInput));
                 Silverlight.Plugin.Main(new[] { Path.Combine(AppContext.BaseDirectory, "SIBridge.dll"), "http://www.customer.example/index.html", "http://www.customer.example/ClientBin/SIBridge.xap" });
 
-                Assert.True(hServer.Wait(TimeSpan.FromSeconds(30)));
-                Assert.False(hListener.Pending());
-                strRequest = hServer.Result;
+                // Null unless exactly one request came.
+                strRequest = hServer.Wait(MainPageTests.hWait) && !hListener.Pending() ? hServer.Result : null;
                 return hOutput.ToString();
             }
             finally
@@ -89,7 +88,7 @@ namespace SIBridge.Tests
 
             public override string ReadLine()
             {
-                this.hServer.Wait(TimeSpan.FromSeconds(30));
+                this.hServer.Wait(MainPageTests.hWait);
                 return base.ReadLine();
             }
         }
