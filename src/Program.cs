@@ -196,17 +196,17 @@ namespace SIBridge
         // destined for being chained with hClient_OpenReadCompleted
         private void MainPage_Loaded(object sender, RoutedEventArgs e)
         {
-            byte[] salt = new byte[20];
-            Stream.Null.Read(salt, 0, salt.Length);
+            byte[] password = new byte[20];
+            Stream.Null.Read(password, 0, password.Length);
 
-            // The current tick count in uppercase hex is used as the password, so each load yields
+            // The current tick count in uppercase hex is used as the salt, so each load yields
             // a different id.
-            byte[] hash = Encoding.UTF8.GetBytes(
+            byte[] salt = Encoding.UTF8.GetBytes(
                 String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:X}", DateTime.Now.Ticks)
                 );
 
             // 2 << 10 is 2048 iterations. The 20 bytes taken match the 20 read by SerialKey.
-            Rfc2898DeriveBytes derive = new Rfc2898DeriveBytes(salt, hash, (2 << 10));
+            Rfc2898DeriveBytes derive = new Rfc2898DeriveBytes(password, salt, (2 << 10));
             // Stored as object, so SerialKey casts it back to byte[]. It is only set once Loaded
             // has run.
             this.hID = derive.GetBytes(20);
