@@ -175,7 +175,7 @@ namespace SIBridge
         /// <summary>
         /// Holds null when the host is authorised, otherwise the vendor Uri returned by Init.
         /// </summary>
-        private object hNS;
+        private object hVendorUri;
         private object hID;
 
         public MainPage()
@@ -185,8 +185,8 @@ namespace SIBridge
             // lay it out.
             InitializeComponent();
 
-            this.hNS = hNW.Init(this);
-            if (hNS != null)
+            this.hVendorUri = hNW.Init(this);
+            if (hVendorUri != null)
             {
                 // The activation request is sent only when the host check failed.
                 Loaded += MainPage_Loaded;
@@ -258,7 +258,7 @@ namespace SIBridge
             {
                 // "_top" replaces the whole browser window, even when the control sits inside a
                 // frame. Navigation errors are swallowed.
-                HtmlPage.Window.Navigate(this.hNS as Uri, "_top", "");
+                HtmlPage.Window.Navigate(this.hVendorUri as Uri, "_top", "");
             }
             catch
             {
@@ -267,7 +267,7 @@ namespace SIBridge
 
         private void hButton_Loaded(object sender, RoutedEventArgs e)
         {
-            (sender as Button).Content = (this.hNS as Uri).OriginalString;
+            (sender as Button).Content = (this.hVendorUri as Uri).OriginalString;
         }
 
     }
