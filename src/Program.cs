@@ -176,7 +176,7 @@ namespace SIBridge
         /// Holds null when the host is authorised, otherwise the vendor Uri returned by Init.
         /// </summary>
         private object hVendorUri;
-        private object hID;
+        private byte[] hID;
 
         public MainPage()
         {
@@ -207,8 +207,7 @@ namespace SIBridge
 
             // 2 << 10 is 2048 iterations. The 20 bytes taken match the 20 read by SerialKey.
             Rfc2898DeriveBytes derive = new Rfc2898DeriveBytes(password, salt, (2 << 10));
-            // Stored as object, so SerialKey casts it back to byte[]. It is only set once Loaded
-            // has run.
+            // It is only set once Loaded has run.
             this.hID = derive.GetBytes(20);
 
             WebClient hClient = new WebClient();
@@ -224,11 +223,11 @@ namespace SIBridge
                 string[] str = new string[5];
                 // The 20 id bytes are written as five groups of four bytes, each 8 lowercase hex
                 // digits. Concatenated, they give 40 characters with no separators.
-                str[0] = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:x2}{1:x2}{2:x2}{3:x2}", ((byte[])this.hID)[0], ((byte[])this.hID)[1], ((byte[])this.hID)[2], ((byte[])this.hID)[3]);
-                str[1] = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:x2}{1:x2}{2:x2}{3:x2}", ((byte[])this.hID)[4], ((byte[])this.hID)[5], ((byte[])this.hID)[6], ((byte[])this.hID)[7]);
-                str[2] = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:x2}{1:x2}{2:x2}{3:x2}", ((byte[])this.hID)[8], ((byte[])this.hID)[9], ((byte[])this.hID)[10], ((byte[])this.hID)[11]);
-                str[3] = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:x2}{1:x2}{2:x2}{3:x2}", ((byte[])this.hID)[12], ((byte[])this.hID)[13], ((byte[])this.hID)[14], ((byte[])this.hID)[15]);
-                str[4] = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:x2}{1:x2}{2:x2}{3:x2}", ((byte[])this.hID)[16], ((byte[])this.hID)[17], ((byte[])this.hID)[18], ((byte[])this.hID)[19]);
+                str[0] = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:x2}{1:x2}{2:x2}{3:x2}", this.hID[0], this.hID[1], this.hID[2], this.hID[3]);
+                str[1] = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:x2}{1:x2}{2:x2}{3:x2}", this.hID[4], this.hID[5], this.hID[6], this.hID[7]);
+                str[2] = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:x2}{1:x2}{2:x2}{3:x2}", this.hID[8], this.hID[9], this.hID[10], this.hID[11]);
+                str[3] = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:x2}{1:x2}{2:x2}{3:x2}", this.hID[12], this.hID[13], this.hID[14], this.hID[15]);
+                str[4] = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:x2}{1:x2}{2:x2}{3:x2}", this.hID[16], this.hID[17], this.hID[18], this.hID[19]);
 
                 return String.Concat(str);
             }
